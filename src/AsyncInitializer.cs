@@ -199,13 +199,17 @@ namespace Usuals
             // let launch new Task
             _task.ContinueWith(finished_task =>
             {
-                // The counter is lowered before the launch check, so the slot this task held is
-                // free for the next pending task.
-                DecrementTasksInProgress();
                 // Result rethrows if the task faulted. The continuation then ends before it can
                 // launch the next task.
                 TaskFinished?.Invoke(this, finished_task.Result);
 
+                // The counter is lowered before the launch check, so the slot this task held is
+                // free for the next pending task. Only the continuation that lowers it to zero
+                // checks for the end, so AllTasksFinished comes once, after every TaskFinished.
+                if (DecrementTasksInProgress() == 0)
+                {
+                    SignalizeIfTasksAreCompleted();
+                }
 
                 if (CanLaunchNextTask() && !_cancelation_token.IsCancellationRequested)
                 {
