@@ -99,25 +99,24 @@ namespace Usuals
             lock (this)
             {
                 var task = TakePendingTask(_taskID);
-                Prioritize(task);
+                if (task != null)
+                {
+                    RunTask(task, CancellationTokenSource.Token);
+                }
             }
         }
 
         /// <summary>
-        /// Starts the task even if it is still in PendingTasks. Task.Start throws if the same task
-        /// is later taken from there and started a second time.
+        /// Starts the task only while it is still in PendingTasks, through its id. A task that has
+        /// already been taken or started, or an unknown one, changes nothing.
         /// </summary>
         public void Prioritize(Task<TTASKID> _task)
         {
             lock (this)
             {
-                // NOTE: A task could be temporary erased from PendingTasks while another task was finishing. This case
-                //       must be checked since task's state can be changed to running in next lines altought task
-                //       would not removed so task should not start twice to not fall down with exception.
-                if (_task != null)
-                {
-                    RunTask(_task, CancellationTokenSource.Token);
-                }
+                // NOTE: A task could be temporary erased from PendingTasks while another task was finishing. Taking it
+                //       from there by its id decides who starts it, so a task never starts twice.
+                Prioritize(PendingTasks.FirstOrDefault(pending_task => pending_task.Value == _task).Key);
             }
         }
 

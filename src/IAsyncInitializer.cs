@@ -30,8 +30,8 @@ namespace Usuals
         void Prioritize(TTASKID _taskID);
 
         /// <summary>
-        /// Starts the given task directly. Passing a task that has already been started makes Start
-        /// throw.
+        /// Starts the given task immediately while it is still pending.
+        /// NOTE: Nothing happens if the task is no longer pending.
         /// </summary>
         void Prioritize(Task<TTASKID> _task);
 
