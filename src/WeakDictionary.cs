@@ -140,13 +140,15 @@ namespace Usuals
 
         public bool Remove(TKey key)
         {
-            if (!ContainsKey(key))
+            var key_value_pair = GetKeyValuePair(key);
+            if (!key_value_pair.HasValue)
             {
                 throw new NotSupportedException();
             }
 
-            // Matches weak references by the key reference, while the lookup above matches keys by
-            // Equals.
+            // The lookup above matches keys by Equals, so the weak references and the table are
+            // matched by the stored key it found.
+            key = key_value_pair.Value.Key;
             mWeakKeys.RemoveWhere(weak_key => weak_key.Target == key);
             return mWeakTable.Remove(key);
         }
@@ -158,8 +160,7 @@ namespace Usuals
                 throw new NotSupportedException();
             }
 
-            mWeakKeys.RemoveWhere(weak_key => weak_key.Target == item.Key);
-            return mWeakTable.Remove(item.Key);
+            return Remove(item.Key);
         }
 
         public bool TryGetValue(TKey key, out TValue value)
