@@ -83,8 +83,12 @@ namespace Usuals
                             return;
                         }
                         
+                        // A finished task's continuation may have taken the last pending task already.
                         var next_task = GetNextTask();
-                        RunTask(next_task, cancelation_token);
+                        if (next_task != null)
+                        {
+                            RunTask(next_task, cancelation_token);
+                        }
                     }
                 }
             }, cancelation_token);
@@ -198,9 +202,13 @@ namespace Usuals
             // let launch new Task
             _task.ContinueWith(finished_task =>
             {
-                // Result rethrows if the task faulted. The continuation then ends before it can
-                // launch the next task.
-                TaskFinished?.Invoke(this, finished_task.Result);
+                // Result would rethrow for a faulted or cancelled task, so TaskFinished is raised
+                // only for one that ran to completion. Either way its slot is freed and the next
+                // task launched; the fault stays on the task that GetTask returns.
+                if (finished_task.Status == TaskStatus.RanToCompletion)
+                {
+                    TaskFinished?.Invoke(this, finished_task.Result);
+                }
 
                 // The counter is lowered before the launch check, so the slot this task held is
                 // free for the next pending task. Only the continuation that lowers it to zero

@@ -53,6 +53,27 @@ namespace Usuals.Tests
             }
         }
 
+        /// <summary>
+        /// Runs each task on the thread that starts it, so a continuation can run before Start returns.
+        /// </summary>
+        private class InlineScheduler : TaskScheduler
+        {
+            protected override IEnumerable<Task> GetScheduledTasks()
+            {
+                return Enumerable.Empty<Task>();
+            }
+
+            protected override void QueueTask(Task _task)
+            {
+                TryExecuteTask(_task);
+            }
+
+            protected override bool TryExecuteTaskInline(Task _task, bool _task_was_previously_queued)
+            {
+                return TryExecuteTask(_task);
+            }
+        }
+
         private readonly ConcurrentQueue<string> mFinished = new ConcurrentQueue<string>();
         private readonly TaskCompletionSource<EventArgs> mAllFinished = new TaskCompletionSource<EventArgs>();
         private int mFinishedWhenAllFinished = -1;
@@ -91,6 +112,31 @@ namespace Usuals.Tests
             Assert.Same(initialization.GetInitializedObject(), args.ObjectAdded);
             Assert.Same(initialization, initializer.InitializationObject);
             Assert.Equal(TaskStatus.RanToCompletion, initializer.GetTask("c").Status);
+        }
+
+        [Fact]
+        public async Task AFaultedTaskOrOneThatFinishesAtOnceStopsNoOtherTask()
+        {
+            var initialization = new Initialization("a", "b", "c", "d");
+            initialization.GetInitializationTasks()["b"] = new Task<string>(() => { throw new InvalidOperationException(); });
+            var initializer = CreateInitializer(initialization, 1);
+
+            await initializer.InitializeAsync();
+
+            Assert.True(await AllFinishedWithin(10000));
+            Assert.Equal(new[] { "a", "c", "d" }, mFinished.OrderBy(id => id));
+            Assert.True(initializer.GetTask("b").IsFaulted);
+
+            // On an inline scheduler the first task's continuation takes the last pending task
+            // before the launch loop comes back for it.
+            var inline_finished = new List<string>();
+            var inline_initializer = new AsyncInitializer<List<string>, string>(2);
+            inline_initializer.TaskFinished += (sender, id) => inline_finished.Add(id);
+            inline_initializer.SetInitializationObject(new Initialization("a", "b"));
+
+            await Task.Factory.StartNew(() => inline_initializer.InitializeAsync(), CancellationToken.None, TaskCreationOptions.None, new InlineScheduler()).Unwrap();
+
+            Assert.Equal(new[] { "a", "b" }, inline_finished.OrderBy(id => id));
         }
 
         [Fact]
