@@ -143,7 +143,7 @@ namespace Usuals
             var key_value_pair = GetKeyValuePair(key);
             if (!key_value_pair.HasValue)
             {
-                throw new NotSupportedException();
+                return false;
             }
 
             // The lookup above matches keys by Equals, so the weak references and the table are
@@ -157,7 +157,7 @@ namespace Usuals
         {
             if (!Contains(item))
             {
-                throw new NotSupportedException();
+                return false;
             }
 
             return Remove(item.Key);
@@ -193,7 +193,8 @@ namespace Usuals
 
         private IEnumerable<object> GetKeys()
         {
-            return mWeakKeys.Where(key => key.IsAlive).Select(key => key.Target);
+            // Target is read once, as a key may be collected after an IsAlive check.
+            return mWeakKeys.Select(key => key.Target).Where(key => key != null);
         }
 
         private KeyValuePair<TKey, TValue>? GetKeyValuePair(TKey key)

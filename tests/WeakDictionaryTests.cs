@@ -41,6 +41,8 @@ namespace Usuals.Tests
 
             Assert.True(dictionary.Remove(new Key { Name = "k2" }));
             Assert.Single(dictionary);
+            Assert.False(dictionary.Remove(new Key { Name = "k2" }));
+            Assert.False(dictionary.Remove(new KeyValuePair<Key, string>(k1, new string("one".ToCharArray()))));
             Assert.True(dictionary.Remove(new KeyValuePair<Key, string>(new Key { Name = "k1" }, "one")));
             Assert.Empty(dictionary);
             string value;
@@ -56,8 +58,6 @@ namespace Usuals.Tests
 
             Assert.Throws<NotSupportedException>(() => dictionary.Add(new Key { Name = "k1" }, "again"));
             Assert.Throws<NotSupportedException>(() => dictionary[new Key { Name = "k2" }]);
-            Assert.Throws<NotSupportedException>(() => dictionary.Remove(new Key { Name = "k2" }));
-            Assert.Throws<NotSupportedException>(() => dictionary.Remove(new KeyValuePair<Key, string>(k1, new string("one".ToCharArray()))));
             Assert.Throws<NullReferenceException>(() => dictionary.ContainsKey(null));
         }
 
