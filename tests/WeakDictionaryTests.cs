@@ -59,6 +59,7 @@ namespace Usuals.Tests
             Assert.Throws<NotSupportedException>(() => dictionary.Add(new Key { Name = "k1" }, "again"));
             Assert.Throws<NotSupportedException>(() => dictionary[new Key { Name = "k2" }]);
             Assert.Throws<NullReferenceException>(() => dictionary.ContainsKey(null));
+            GC.KeepAlive(k1);
         }
 
         [Fact]
@@ -69,8 +70,10 @@ namespace Usuals.Tests
             // Mono scans stacks conservatively, so the key lives only on a thread that has ended.
             var thread = new Thread(() =>
             {
-                dictionary.Add(new Key { Name = "gone" }, "value");
+                var key = new Key { Name = "gone" };
+                dictionary.Add(key, "value");
                 count_before = dictionary.Count;
+                GC.KeepAlive(key);
             });
             thread.Start();
             thread.Join();
