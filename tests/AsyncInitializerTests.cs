@@ -115,7 +115,7 @@ namespace Usuals.Tests
         }
 
         [Fact]
-        public async Task AFaultedTaskOrOneThatFinishesAtOnceStopsNoOtherTask()
+        public async Task AFaultedTaskStopsNoOtherTask()
         {
             var initialization = new Initialization("a", "b", "c", "d");
             initialization.GetInitializationTasks()["b"] = new Task<string>(() => { throw new InvalidOperationException(); });
@@ -126,17 +126,18 @@ namespace Usuals.Tests
             Assert.True(await AllFinishedWithin(10000));
             Assert.Equal(new[] { "a", "c", "d" }, mFinished.OrderBy(id => id));
             Assert.True(initializer.GetTask("b").IsFaulted);
+        }
 
+        [Fact]
+        public async Task ATaskThatFinishesBeforeTheLaunchLoopGoesOnStopsNoOtherTask()
+        {
             // On an inline scheduler the first task's continuation takes the last pending task
             // before the launch loop comes back for it.
-            var inline_finished = new List<string>();
-            var inline_initializer = new AsyncInitializer<List<string>, string>(2);
-            inline_initializer.TaskFinished += (sender, id) => inline_finished.Add(id);
-            inline_initializer.SetInitializationObject(new Initialization("a", "b"));
+            var initializer = CreateInitializer(new Initialization("a", "b"), 2);
 
-            await Task.Factory.StartNew(() => inline_initializer.InitializeAsync(), CancellationToken.None, TaskCreationOptions.None, new InlineScheduler()).Unwrap();
+            await Task.Factory.StartNew(() => initializer.InitializeAsync(), CancellationToken.None, TaskCreationOptions.None, new InlineScheduler()).Unwrap();
 
-            Assert.Equal(new[] { "a", "b" }, inline_finished.OrderBy(id => id));
+            Assert.Equal(new[] { "a", "b" }, mFinished.OrderBy(id => id));
         }
 
         [Fact]
