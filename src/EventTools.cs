@@ -123,7 +123,7 @@ namespace Usuals
                 }
 
                 ValueEventArgs<TValue> other = obj as ValueEventArgs<TValue>;
-                if ((object)other == null)
+                if (other == null)
                 {
                     return false;
                 }
@@ -133,7 +133,7 @@ namespace Usuals
 
             public bool Equals(ValueEventArgs<TValue> p)
             {
-                if ((object)p == null)
+                if (p == null)
                 {
                     return false;
                 }
@@ -171,7 +171,7 @@ namespace Usuals
                 }
 
                 var other = obj as AddedEventArgs<TClass>;
-                if ((object)other == null)
+                if (other == null)
                 {
                     return false;
                 }
@@ -181,7 +181,7 @@ namespace Usuals
 
             public bool Equals(AddedEventArgs<TClass> p)
             {
-                if ((object)p == null)
+                if (p == null)
                 {
                     return false;
                 }
@@ -220,7 +220,7 @@ namespace Usuals
                 }
 
                 var other = obj as RemovedEventArgs<TClass>;
-                if ((object)other == null)
+                if (other == null)
                 {
                     return false;
                 }
@@ -230,7 +230,7 @@ namespace Usuals
 
             public bool Equals(RemovedEventArgs<TClass> p)
             {
-                if ((object)p == null)
+                if (p == null)
                 {
                     return false;
                 }
