@@ -10,7 +10,6 @@ namespace Usuals
         /// </summary>
         public static T ToggleState<T>(this Enum _base)
         {
-            T result_enum_value;
             if (_base.GetType() != typeof(T))
             {
                 throw new Exception(string.Format("Enum type {0} and expected result type <T> {1} must be the same.",
@@ -21,7 +20,7 @@ namespace Usuals
             while (enum_iterator.MoveNext())
             {
                 // reads enum values while value matches _base
-                if (((T)enum_iterator.Current).Equals(_base))
+                if (enum_iterator.Current.Equals(_base))
                 {
                     // break when a next value is ready                            
                     if (enum_iterator.MoveNext())
@@ -36,9 +35,7 @@ namespace Usuals
                 }
             }
                         
-            result_enum_value = (T) enum_iterator.Current;
-                        
-            return result_enum_value;
+            return (T) enum_iterator.Current;
         }
     }
 }
