@@ -135,26 +135,23 @@ namespace Usuals
      public bool TryGetKey(TValue value, out TKey key)
      {
          ArgumentVerifier.CantBeNull(value, "value");
-         bool result = false;
          key = default(TKey);
 
          // Linear scan over all values. With a value held under several keys, the first key met in
          // enumeration order is returned.
          foreach (var kvp in this)
          {
-             var values = kvp.Value;
-             foreach (var valueInValues in values)
+             foreach (var valueInValues in kvp.Value)
              {
                  if (value.Equals(valueInValues))
                  {
                      key = kvp.Key;
-                     result = true;
-                     return result;
+                     return true;
                  }
              }               
          }            
 
-         return result;
+         return false;
      }
     }
 }
