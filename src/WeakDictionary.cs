@@ -207,7 +207,7 @@ namespace Usuals
 
             // A linear scan with Equals. The ConditionalWeakTable lookup below matches keys by
             // reference only, so a key that is equal but not identical finds the stored one here.
-            var found_key = GetKeys().Where(item => item != null && item.Equals(key)).FirstOrDefault() as TKey;
+            var found_key = GetKeys().Where(item => item.Equals(key)).FirstOrDefault() as TKey;
             if (found_key == null)
             {
                 return null;
